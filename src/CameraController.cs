@@ -120,5 +120,6 @@ public class CameraController : MonoBehaviour
 
     public void DisableFollow()
     {
+        if (vcam != null) vcam.Follow = null;
     }
 }

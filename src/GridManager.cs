@@ -138,6 +138,11 @@ private int lastCheckpointIndex = 0;
 
     private void Update()
     {
+        if (susie.GetComponent<SusieSpeech>().RageLevel >= 2)
+    {
+        // Добавляем микро-сдвиг позиции камеры каждый кадр
+        mainCam.transform.position += (Vector3)Random.insideUnitCircle * 0.02f; 
+    }
         // A turn starts only when no countdown is running, nothing is moving and canStartTurn is
         // set. TurnWrapper clears these itself, so a coroutine is started just once per turn.
         if (isCountingDown || isMoving || !canStartTurn) return;
@@ -146,11 +151,6 @@ private int lastCheckpointIndex = 0;
         List<Vector3Int> route = (currentTurnIndex == 0) ? susieRoute : (currentTurnIndex == 1) ? henryRoute : stegRoute;
 
         if (current != null && route.Count > 0) { StartCoroutine(TurnWrapper(current, route)); }
-        if (susie.GetComponent<SusieSpeech>().RageLevel >= 2)
-    {
-        // Добавляем микро-сдвиг позиции камеры каждый кадр
-        mainCam.transform.position += (Vector3)Random.insideUnitCircle * 0.02f; 
-    }
 
     }
 
@@ -347,9 +347,10 @@ if (p == susie)
         // Критическая концовка по таймеру или заполнению шкалы глюков до предела
        if (glitch.targetIntensity >= 0.9f || roundNumber > 12)
         {
-            // The flags are reset to allow turns only after this starts. TheEndSequence clears
-            // canStartTurn on its first frame, before Update can act on it.
+            // TheEndSequence clears the turn flags at once, so this turn ends here and leaves them
+            // cleared.
             StartCoroutine(TheEndSequence());
+            yield break;
         }
     }
 	}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class PlayerController : MonoBehaviour
+{
+    [Header("Маршрут")]
+    public int currentPlatformIndex = 0;
+}
