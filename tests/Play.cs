@@ -14,10 +14,15 @@ public static class Play
 {
     public const float Frame = 0.02f;
 
-    // Builds the board and runs the countdown up to Susie's first turn.
-    public static GridManager Start()
+    // Builds the board and runs the countdown up to Susie's first turn; the plans given are
+    // followed exactly.
+    public static GridManager Start(int[] susie = null, int[] henry = null, int[] steg = null)
     {
         GridManager grid = Board.Build();
+        grid.sequencer.spread = 0;
+        grid.sequencer.susiePlan = susie ?? grid.sequencer.susiePlan;
+        grid.sequencer.henryPlan = henry ?? grid.sequencer.henryPlan;
+        grid.sequencer.stegPlan = steg ?? grid.sequencer.stegPlan;
         Run(3.5f);
         return grid;
     }
@@ -57,10 +62,19 @@ public static class Play
     }
 
     // Runs until the character's turn has come and gone, answering Susie's number on the way.
-    public static void Turn(GridManager grid, UIHealthBar bar)
+    public static void Turn(GridManager grid, UIHealthBar bar, Action eachFrame = null)
     {
         Assert.True(Run(60f, () => Active(bar), () => Answer(grid)));
-        Assert.True(Run(60f, () => !Active(bar), () => Answer(grid)));
+        Assert.True(Run(60f, () => !Active(bar), () => { Answer(grid); eachFrame?.Invoke(); }));
+    }
+
+    // The line Susie shows for a key.
+    public static string Line(string key)
+    {
+        SusieSpeech probe = new GameObject("Probe").AddComponent<SusieSpeech>();
+        probe.speechText = new GameObject("Probe Text").AddComponent<TMPro.TextMeshProUGUI>();
+        probe.Say(key);
+        return probe.speechText.text;
     }
 
     // The names of the objects standing on a character's route tile.
