@@ -114,8 +114,6 @@ namespace UnityEngine
             if (c is Transform t)
             {
                 // A RectTransform takes the plain Transform's place, as on a UI object.
-                t.parent = transform.parent;
-                t.children = transform.children;
                 components.Remove(transform);
                 transform = t;
             }

@@ -21,8 +21,7 @@ namespace UnityEngine.Tilemaps
 
         public void SetTile(Vector3Int position, TileBase tile)
         {
-            if (tile == null) tiles.Remove(position);
-            else tiles[position] = tile;
+            tiles[position] = tile;
         }
 
         public bool HasTile(Vector3Int position)
