@@ -209,7 +209,7 @@ namespace UnityEngine
             if (obj is MonoBehaviour mb)
             {
                 behaviours.Remove(mb);
-                foreach (Coroutine c in coroutines) if (c.owner == mb) c.stopped = true;
+                mb.StopAllCoroutines();
             }
             if (obj is Component comp2 && !comp2.gameObject.destroyed) comp2.gameObject.components.Remove(comp2);
         }
