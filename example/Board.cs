@@ -26,6 +26,7 @@ public static class Board
 
         // CameraController reads the lens and the composer when it is added.
         GameObject vcam = new GameObject("CM Camera");
+        vcam.transform.position = new Vector3(0f, 0f, -10f);
         vcam.AddComponent<CinemachineCamera>().Lens.OrthographicSize = 0.81f;
         vcam.AddComponent<CinemachinePositionComposer>();
 

@@ -111,8 +111,8 @@ public class CameraController : MonoBehaviour
         {
             // Gives up after 3 seconds of scaled time so a target the camera cannot reach within
             // 0.1 units never stalls the caller; with Time.timeScale at 0 the timeout never
-            // advances.
-            if (vcam.Follow == null || Vector3.Distance(transform.position, vcam.Follow.position) < 0.1f) break;
+            // advances. Only x and y count: the camera stays at its depth behind the target.
+            if (vcam.Follow == null || Vector2.Distance(transform.position, vcam.Follow.position) < 0.1f) break;
             elapsed += Time.deltaTime;
             yield return null;
         }

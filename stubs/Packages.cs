@@ -92,7 +92,8 @@ namespace Unity.Cinemachine
         public float OrthographicSize;
     }
 
-    // Moves its own transform toward Follow each frame, easing by the composer's damping.
+    // Moves its own transform toward Follow each frame, easing by the composer's damping; like the
+    // position composer, it keeps its own depth behind the target.
     public class CinemachineCamera : MonoBehaviour
     {
         public LensSettings Lens = new LensSettings { OrthographicSize = 10f };
@@ -105,7 +106,8 @@ namespace Unity.Cinemachine
             float damping = composer != null ? composer.Damping.x : 0f;
             // With damping d the camera has closed all but about 1% of the gap after d seconds.
             float t = damping <= 0f ? 1f : 1f - (float)System.Math.Exp(-4.6 * Time.deltaTime / damping);
-            transform.position = Vector3.Lerp(transform.position, Follow.position, t);
+            Vector3 goal = new Vector3(Follow.position.x, Follow.position.y, transform.position.z);
+            transform.position = Vector3.Lerp(transform.position, goal, t);
         }
     }
 

@@ -30,7 +30,7 @@ public class CameraTests
     }
 
     [Fact]
-    public void WaitForArriveReturnsAtOnceWithNothingFollowedAndGivesUpAfter3s()
+    public void WaitForArriveReturnsAtOnceWithNothingFollowedOnArrivalAtTheTargetAndGivesUpAfter3s()
     {
         GridManager grid = Board.Build();
         grid.enabled = false;
@@ -46,12 +46,20 @@ public class CameraTests
         EngineLoop.Step(Play.Frame);
         Assert.Equal(Play.Frame, arrived);
 
+        // The camera stays at its depth behind the target; arriving over it is enough.
+        Transform near = new GameObject("Near").transform;
+        near.position = new Vector3(1f, 0f, 0f);
+        cam.SetTargetSmooth(near, 0f);
+        grid.StartCoroutine(Wait());
+        Assert.True(Play.Run(0.5f, () => arrived > Play.Frame));
+
         Transform far = new GameObject("Far Away").transform;
         far.position = new Vector3(100f, 0f, 0f);
         cam.SetTargetSmooth(far, 1000f);
+        float start = Time.time;
         grid.StartCoroutine(Wait());
         Assert.True(Play.Run(5f, () => arrived > 1f));
-        Assert.Equal(3f, arrived, 1);
+        Assert.Equal(3f, arrived - start, 1);
     }
 
     [Fact]
