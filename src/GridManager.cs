@@ -286,8 +286,6 @@ if (p == susie)
         {
             p.GetComponent<SusieSpeech>()?.Say("ForceRoll");
              if (glitch != null) { glitch.AddGlitch(0.05f); glitch.InstantGlitch(0.4f); } 
-                p.GetComponent<SusieSpeech>()?.Say("ForceRoll");
-            if (glitch != null) glitch.AddGlitch(0.05f); // Легонький страх-глюк от подставы!
             
             // ПРИНУДИТЕЛЬНЫЙ БРОСОК: Берем базовые настройки шага
             steps = (sequencer != null) ? sequencer.GetSteps(roundNumber, 0, defaultMinSteps, defaultMaxSteps) : Random.Range(defaultMinSteps, defaultMaxSteps + 1);
